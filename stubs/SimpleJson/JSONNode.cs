@@ -1,0 +1,35 @@
+// Stand-in for SimpleJson: the JSONNode members CheckUpdate calls, parsing handed on to System.Text.Json.
+using System.Text.Json;
+
+namespace SimpleJson
+{
+	public class JSONNode
+	{
+		JsonElement element;
+
+		JSONNode(JsonElement element)
+		{
+			this.element = element;
+		}
+
+		public static JSONNode Parse(string json)
+		{
+			return new JSONNode(JsonDocument.Parse(json).RootElement);
+		}
+
+		/// <summary>
+		/// A missing key gives an empty node, whose AsInt is 0.
+		/// </summary>
+		public JSONNode this[string key] => new JSONNode(element.ValueKind == JsonValueKind.Object && element.TryGetProperty(key, out JsonElement v) ? v : default);
+
+		public int AsInt => int.TryParse(ToString(), out int i) ? i : 0;
+
+		/// <summary>
+		/// A string's text without quotes; any other value as it is written.
+		/// </summary>
+		public override string ToString()
+		{
+			return element.ValueKind == JsonValueKind.String ? element.GetString() : element.ValueKind == JsonValueKind.Undefined ? string.Empty : element.GetRawText();
+		}
+	}
+}
