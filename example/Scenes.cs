@@ -73,9 +73,7 @@ public static class Scenes {
 		boxCollider.size = new Vector3(2, 7, 0.1f);
 		boxCollider.enabled = false;
 		for (int i = 16; i < 48; i++) {
-			GameObject piece = Go(string.Empty + i);
-			piece.transform.position = new Vector3(0, 0, 10);
-			Add<BoxCollider>(Go("qizi", piece)).size = new Vector3(0.9f, 0.9f, 0.4f);
+			Add<BoxCollider>(Go("qizi", Go(string.Empty + i))).size = new Vector3(0.9f, 0.9f, 0.4f);
 		}
 		Add<Camera>(GameObject.Find("Camera"));
 
