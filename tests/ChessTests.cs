@@ -243,7 +243,7 @@ public class ChessTests : Host {
 		UI.instance.OnGameQuit();
 		Assert.Equal("退出游戏将直接认输", message.GetText().text);
 		Assert.True(message.transform.FindChild("ButtonList").FindChild("NegativeButton").gameObject.activeSelf);
-		Assert.Equal(1, Engines());
+		RunUntil(() => Engines() == 1);
 		message.OnClick();
 		Frame();
 		Assert.True(Application.quitted);

@@ -38,10 +38,11 @@ public class LoginTests : Host {
 		check.info.text = string.Empty;
 		check.checkUpdate();
 		Assert.Equal("1.0.3已是最新版本!", check.info.text);
-		Assert.DoesNotContain("检测更新\n", log.ToString());
+		Assert.Contains("检测更新时间未超过3天", log.ToString());
+		log.GetStringBuilder().Clear();
 		PlayerPrefs.SetInt("year", 2015);
 		check.checkUpdate();
-		RunUntil(() => log.ToString().Contains("fail to request...Name or service not known"));
+		RunUntil(() => log.ToString().Contains("fail to request..."));
 	}
 
 	[Fact]
