@@ -64,18 +64,19 @@ public static class Scenes {
 	}
 
 	static void Chess () {
-		Go("Camera").transform.position = new Vector3(0, 0, -10);
-		Add<BoxCollider>(Go("Board")).size = new Vector3(9, 10, 0.2f);
-		GameObject.Find("Board").transform.position = new Vector3(0, 4.5f, 0.5f);
+		GameObject camera = Go("Camera");
+		camera.transform.position = new Vector3(0, 0, -10);
+		Add<Camera>(camera);
+		GameObject board = Go("Board");
+		board.transform.position = new Vector3(0, 4.5f, 0.5f);
+		Add<BoxCollider>(board).size = new Vector3(9, 10, 0.2f);
 		GameObject box = Go("PieceBox");
 		box.transform.position = new Vector3(1000, 1000, 10);
 		BoxCollider boxCollider = Add<BoxCollider>(box);
 		boxCollider.size = new Vector3(2, 7, 0.1f);
 		boxCollider.enabled = false;
-		for (int i = 16; i < 48; i++) {
+		for (int i = 16; i < 48; i++)
 			Add<BoxCollider>(Go("qizi", Go(string.Empty + i))).size = new Vector3(0.9f, 0.9f, 0.4f);
-		}
-		Add<Camera>(GameObject.Find("Camera"));
 
 		GameObject sound = Go("Sound");
 		Sound s = Add<Sound>(sound);
