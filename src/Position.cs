@@ -52,12 +52,13 @@ public static class Position {
 			} else if (c >= '1' && c <= '9') {
 				x += c - '0';
 			} else {
+				// Each piece takes the first free number of its kind.
 				int side = char.IsUpper(c) ? 16 : 32;
-				int kind = pieceChars.IndexOf(char.ToUpper(c));
-				while (kind >= 0 && kind < 16 && pieceChars[kind] == char.ToUpper(c) && ucsqPieces[side + kind] != 0)
-					kind++;
-				if (kind >= 0 && kind < 16 && pieceChars[kind] == char.ToUpper(c))
-					AddPiece(COORD_XY(x, y), side + kind, false);
+				for (int kind = pieceChars.IndexOf(char.ToUpper(c)); kind >= 0 && kind < 16 && pieceChars[kind] == char.ToUpper(c); kind++)
+					if (ucsqPieces[side + kind] == 0) {
+						AddPiece(COORD_XY(x, y), side + kind, false);
+						break;
+					}
 				x++;
 			}
 		}
