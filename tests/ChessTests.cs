@@ -94,7 +94,7 @@ public class ChessTests : Host {
 		Click(1, 9);
 		Click(-4.8f, 5);
 		Click(-4, 1);
-		Assert.Equal(23, Position.ucpcSquares[Position.COORD_XY(3, 11)]);
+		Assert.Equal(23, Position.ucpcSquares[Sq("a1")]);
 		Click(-4, 1);
 		Click(-5.3f, 4.5f);
 		Assert.Equal(0, Position.ucsqPieces[23]);
@@ -162,7 +162,7 @@ public class ChessTests : Host {
 		Assert.Equal(new Vector3(0, 9, 0), At(16));
 		Click(0, 6);
 		Click(0, 5);
-		Assert.Equal(29, Position.ucpcSquares[Position.COORD_XY(7, 8)]);
+		Assert.Equal(29, Position.ucpcSquares[Sq("e4")]);
 		Assert.Equal(new Vector3(0, 5, 0), At(29));
 	}
 
@@ -189,10 +189,9 @@ public class ChessTests : Host {
 	[Fact]
 	public void HundredPliesWithoutCaptureDrawTheGame () {
 		Chess("OnDoublePlayerGameButton");
-		int a0 = Position.COORD_XY(3, 12), a1 = Position.COORD_XY(3, 11), a9 = Position.COORD_XY(3, 3), a8 = Position.COORD_XY(3, 4);
-		int[] cycle = { a0 + (a1 << 8), a9 + (a8 << 8), a1 + (a0 << 8), a8 + (a9 << 8) };
+		string[] cycle = { "a0a1", "a9a8", "a1a0", "a8a9" };
 		for (int i = 0; i < 99; i++)
-			Position.MakeMove(cycle[i % 4]);
+			Position.MakeMove(Mv(cycle[i % 4]));
 		Position.AddPiece();
 		Click(-4, 8);
 		Click(-4, 9);
@@ -207,10 +206,9 @@ public class ChessTests : Host {
 		g.SetActive(false);
 		ConsoleIO console = Scenes.Add<ConsoleIO>(g);
 		Position.New("3k5/9/9/9/9/9/9/9/r8/4K4 b".ToCharArray());
-		int a1 = Position.COORD_XY(3, 11), a0 = Position.COORD_XY(3, 12), e0 = Position.COORD_XY(7, 12), e1 = Position.COORD_XY(7, 11);
-		int[] cycle = { a1 + (a0 << 8), e0 + (e1 << 8), a0 + (a1 << 8), e1 + (e0 << 8) };
+		string[] cycle = { "a1a0", "e0e1", "a0a1", "e1e0" };
 		for (int i = 0; i < 12; i++)
-			Position.MakeMove(cycle[i % 4]);
+			Position.MakeMove(Mv(cycle[i % 4]));
 		string before = Fen();
 		MethodInfo bestMove = typeof(ConsoleIO).GetMethod("GetBestMove", BindingFlags.Instance | BindingFlags.NonPublic);
 		bestMove.Invoke(console, new object[] { "bestmove a1a0" });

@@ -81,6 +81,17 @@ public abstract class Host {
 		return new string(Position.ToFen());
 	}
 
+	/// <summary>
+	/// A square or move in the engine's notation, such as "h2" or "h2e2".
+	/// </summary>
+	protected static int Sq (string square) {
+		return Position.COORD_XY(square[0] - 'a' + 3, 12 - (square[1] - '0'));
+	}
+
+	protected static int Mv (string move) {
+		return Sq(move.Substring(0, 2)) + (Sq(move.Substring(2)) << 8);
+	}
+
 	protected static Vector3 At (int piece) {
 		return GameObject.Find(string.Empty + piece).transform.position;
 	}

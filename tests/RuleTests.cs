@@ -8,10 +8,6 @@ public class RuleTests : Host {
 		Frame();
 	}
 
-	static int Mv (string move) {
-		return Position.COORD_XY(move[0] - 'a' + 3, 12 - (move[1] - '0')) + (Position.COORD_XY(move[2] - 'a' + 3, 12 - (move[3] - '0')) << 8);
-	}
-
 	static void Set (string fen) {
 		Position.New(fen.ToCharArray());
 	}
@@ -70,7 +66,6 @@ public class RuleTests : Host {
 		Assert.Equal(fen, new string(Position.ToFen()));
 		Assert.Equal(new Vector3(-1, 0, 0), GameObject.Find("16").transform.position);
 		Assert.Equal(new Vector3(0, 0, 10), GameObject.Find("18").transform.position);
-		int Sq (string s) => Position.COORD_XY(s[0] - 'a' + 3, 12 - (s[1] - '0'));
 		foreach ((int piece, string square) in new[] { (16, "e0"), (17, "e1"), (17, "f2"), (19, "e2"), (19, "c4"), (27, "a3"), (27, "b5"), (32, "e9"), (43, "a6"), (43, "b3"), (21, "a0") })
 			Assert.True(Position.LegalPosition(piece, Sq(square)), piece + square);
 		foreach ((int piece, string square) in new[] { (16, "c0"), (17, "e0"), (19, "e4"), (19, "c5"), (27, "b3"), (27, "a2"), (32, "e0"), (43, "b6") })
