@@ -34,13 +34,8 @@ public abstract class Host {
 	protected void Frame (int n = 1) {
 		for (int i = 0; i < n; i++) {
 			Engine.Frame();
-			if (io == null)
-				continue;
-			try {
-				typeof(ConsoleIO).GetMethod("Update", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(io, null);
-			} catch (TargetInvocationException e) {
-				UnityEngine.Debug.Log(e.InnerException);
-			}
+			if (io != null)
+				Engine.Call(io, "Update");
 		}
 	}
 

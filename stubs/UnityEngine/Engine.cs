@@ -87,9 +87,10 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// Calls a message method such as Start, declared private on the behaviour or a base class.
+		/// Calls a message method such as Start, declared private on the behaviour or a base class,
+		/// and logs what it throws, as the frame does.
 		/// </summary>
-		internal static void Call(object target, string method)
+		public static void Call(object target, string method)
 		{
 			for (Type t = target.GetType(); t != null; t = t.BaseType)
 			{
