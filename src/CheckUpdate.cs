@@ -151,7 +151,7 @@ public class CheckUpdate : MonoBehaviour {
             }else {
                 isVersionOK = -1;
             }
-            updateUrl = jsonInfo["updateUrl"].ToString();
+            updateUrl = jsonInfo["updateUrl"].Value;
         }else{
             isVersionOK = 1;
         }

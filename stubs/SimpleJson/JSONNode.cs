@@ -1,4 +1,4 @@
-// Stand-in for SimpleJson: the JSONNode members CheckUpdate calls, parsing handed on to System.Text.Json.
+// Stand-in for SimpleJson: the JSONNode members CheckUpdate calls (Parse, the string indexer, AsInt, Value), parsing handed on to System.Text.Json.
 using System.Text.Json;
 
 namespace SimpleJson
@@ -22,14 +22,19 @@ namespace SimpleJson
 		/// </summary>
 		public JSONNode this[string key] => new JSONNode(element.ValueKind == JsonValueKind.Object && element.TryGetProperty(key, out JsonElement v) ? v : default);
 
-		public int AsInt => int.TryParse(ToString(), out int i) ? i : 0;
+		public int AsInt => int.TryParse(Value, out int i) ? i : 0;
 
 		/// <summary>
 		/// A string's text without quotes; any other value as it is written.
 		/// </summary>
+		public string Value => element.ValueKind == JsonValueKind.String ? element.GetString() : ToString();
+
+		/// <summary>
+		/// The node as JSON, a string in its quotes.
+		/// </summary>
 		public override string ToString()
 		{
-			return element.ValueKind == JsonValueKind.String ? element.GetString() : element.ValueKind == JsonValueKind.Undefined ? string.Empty : element.GetRawText();
+			return element.ValueKind == JsonValueKind.Undefined ? string.Empty : element.GetRawText();
 		}
 	}
 }
