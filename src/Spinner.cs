@@ -35,6 +35,7 @@ public class Spinner : MonoBehaviour {
 				items[i].transform.SetParent(listView.transform);
 				items[i].name = string.Empty + i;
 			}
+			items[i].SetActive(true);
 			// Labels are refreshed on every call, including rows created earlier.
 			Text t = items[i].transform.FindChild("Text").GetComponent<Text>();
 			t.text = itemNames[i];

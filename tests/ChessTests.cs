@@ -173,6 +173,11 @@ public class ChessTests : Host {
 		Spinner spinner = level.levels[0];
 		spinner.OnClick();
 		Assert.True(spinner.listView.activeSelf);
+		spinner.itemNames.Remove(8, out string name);
+		spinner.notifyDataSetChanged();
+		spinner.itemNames[8] = name;
+		spinner.notifyDataSetChanged();
+		Assert.True(spinner.listView.transform.FindChild("8").gameObject.activeSelf);
 		spinner.OnClickItem(spinner.listView.transform.FindChild("8").gameObject);
 		Assert.Equal(12, Game.depth);
 		Assert.Equal("特级大师", level.levels[1].choice.text);
