@@ -73,6 +73,7 @@ public class Message : MonoBehaviour {
 		r.anchoredPosition = position;
 		// Only button-less messages close themselves after the given time; ones with a button stay
 		// until clicked.
+		StopAllCoroutines();
 		if(buttonName == string.Empty)
 			StartCoroutine (Sleep(time));
 		Transform n = gameObject.transform.FindChild("ButtonList").FindChild("NegativeButton");

@@ -244,6 +244,7 @@ public class UI : MonoBehaviour
         Destroy(rt);
 
         byte[] bytes = screenShot.EncodeToPNG();
+        Destroy(screenShot);
         System.IO.File.WriteAllBytes(filename, bytes);
         UnityEngine.Debug.Log(string.Format("截屏了一张照片: {0}", filename));
     }

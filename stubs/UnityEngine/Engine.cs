@@ -86,6 +86,11 @@ namespace UnityEngine
 			routines.Add((owner, routine, () => frame > start && time >= until && (www == null || www.isDone)));
 		}
 
+		internal static void StopCoroutines(MonoBehaviour owner)
+		{
+			routines.RemoveAll(r => r.owner == owner);
+		}
+
 		/// <summary>
 		/// Calls a message method such as Start, declared private on the behaviour or a base class,
 		/// and logs what it throws, as the frame does.

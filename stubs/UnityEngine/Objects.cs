@@ -125,6 +125,11 @@ namespace UnityEngine
 		{
 			Engine.StartCoroutine(this, routine);
 		}
+
+		public void StopAllCoroutines()
+		{
+			Engine.StopCoroutines(this);
+		}
 	}
 
 	/// <summary>
