@@ -45,12 +45,8 @@ namespace UnityEngine
 				if (b.started && !b.gameObject.destroyed && b.gameObject.activeInHierarchy)
 					Call(b, "Update");
 			foreach (var r in routines.ToArray())
-				if (r.ready())
-				{
-					routines.Remove(r);
-					if (!r.owner.gameObject.destroyed)
-						StartCoroutine(r.owner, r.routine);
-				}
+				if (r.ready() && routines.Remove(r) && !r.owner.gameObject.destroyed)
+					StartCoroutine(r.owner, r.routine);
 			time += Time.deltaTime;
 			frame++;
 			Input.pressed = -1;
