@@ -7,7 +7,7 @@ public class ConsoleIO : MonoBehaviour {
 	public static string bestmove = string.Empty;
 	public static bool allowQuit = true;
 	const string dllName = "ConsoleIO";
-	private int f = 0;
+	private int frame = 0;
 	public static bool isUcciOk = false;
 	public static bool isQuit = false;
 	public static bool isbanmoves = false;
@@ -60,7 +60,7 @@ public class ConsoleIO : MonoBehaviour {
 
 	private string filePath;
 	/// <summary>
-	/// Polls the engine once per frame. f counts frames: 0 starts the engine and sends "ucci", and
+	/// Polls the engine once per frame. At frame 0 it starts the engine and sends "ucci", and
 	/// up to 600 frames are allowed for "ucciok".
 	/// </summary>
 	void Update () {
@@ -70,13 +70,13 @@ public class ConsoleIO : MonoBehaviour {
 		// frames so play is not blocked, and a log line is written.
 		if (!isUcciOk)
 		{
-			if (f == 0)
+			if (frame == 0)
 			{
                 filePath = Application.streamingAssetsPath + "\\3dchess\\3dchess.EXE";
                 Open(filePath);
 				LineInput("ucci");
 			}
-			else if (f < 600)
+			else if (frame < 600)
 			{
 				string val = Marshal.PtrToStringAnsi(LineOutput());
 				// LineOutput may return nothing yet; a null or empty line just means no output
@@ -86,7 +86,7 @@ public class ConsoleIO : MonoBehaviour {
 					{
 						Debug.Log(val);
 						isUcciOk = true;
-						f = 0;
+						frame = 0;
 					}
 					else if (val.Contains("bestmove "))
 					{
@@ -97,16 +97,16 @@ public class ConsoleIO : MonoBehaviour {
 			{
 				Debug.Log(filePath + " Not a UCCI-Engine!");
 				isUcciOk = true;
-				f = 0;
+				frame = 0;
 			}
-			f++;
+			frame++;
 		}
 		else{
 			if (!Game.isGameOver)
 			{
 				// After the handshake, output is read only every 15th frame and only while the
 				// game is running.
-				if (f % 15 == 0)
+				if (frame % 15 == 0)
 				{
 					string val = Marshal.PtrToStringAnsi(LineOutput());
 					if (val != string.Empty && val != null)
@@ -118,7 +118,7 @@ public class ConsoleIO : MonoBehaviour {
 						}
 					}
 				}
-				f++;
+				frame++;
 			}
 		}
 	}

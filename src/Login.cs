@@ -13,7 +13,7 @@ public class Login : MonoBehaviour {
     public Image image;
     public Sprite[] ads;
     public Text info;
-    int f = 0;
+    int frame = 0;
     int num = 0;
     Dictionary<int, Sprite> ad = new Dictionary<int, Sprite>();
     Dictionary<int, string> adUrl = new Dictionary<int, string>();
@@ -42,8 +42,8 @@ public class Login : MonoBehaviour {
     }
     void Update() {
         { //滑动
-            f++;
-            if (f % 200 == 0) {
+            frame++;
+            if (frame % 200 == 0) {
                 num++;
                 if (num >= ad.Count) {
                     num = 0;
@@ -58,7 +58,7 @@ public class Login : MonoBehaviour {
             if (ConsoleIO.isUcciOk) {
                 ShowButton();
             }
-        } else if (f > 800 && CheckUpdate.status != CheckUpdate.statusName.ForceUpdate) {
+        } else if (frame > 800 && CheckUpdate.status != CheckUpdate.statusName.ForceUpdate) {
             info.text = "连接超时！";
             if (ConsoleIO.isUcciOk) {
                 ShowButton();

@@ -33,7 +33,7 @@ public class UI : MonoBehaviour
     public static int stepTime = 180;
     public static DateTime LastStepTime;
     bool isFirst = true;
-    int f;
+    int frame;
     static bool UndoLock;
     void Start()
     {
@@ -43,7 +43,7 @@ public class UI : MonoBehaviour
     }
     void Update()
     {
-        if (Game.myColor == Position.sdPlayer && f % 15 == 0) {
+        if (Game.myColor == Position.sdPlayer && frame % 15 == 0) {
             TimeSpan span = DateTime.Now - LastStepTime;
             int t = stepTime - (int)span.TotalSeconds;
             if (t >= 0)
@@ -59,7 +59,7 @@ public class UI : MonoBehaviour
                 HideWinOrLost();
             }
         }
-        f++;
+        frame++;
     }
     void onClickQuitButton()
     {
