@@ -119,14 +119,14 @@ public class Game : MonoBehaviour {
 					if (Physics.Raycast (ray, out hit)) {
 						Transform t = hit.collider.transform;
 						if (t.name == "qizi") {
-							// Piece numbers are split at 31.5, so the sign of a tells the side. A
-							// product a*b below zero means the clicked piece is an opponent of the
-							// selected one, so this is a capture attempt.
-							float a = int.Parse (t.parent.name) - 31.5f;
-							float b = 0;
+							// Piece numbers are split at 31.5, so the sign of clickedSide tells the
+							// side. A product below zero means the clicked piece is an opponent of
+							// the selected one, so this is a capture attempt.
+							float clickedSide = int.Parse (t.parent.name) - 31.5f;
+							float selectedSide = 0;
 							if (isSelect)
-								b = int.Parse (selectQiZi.name) - 31.5f;
-							if (isSelect && a * b < 0) {
+								selectedSide = int.Parse (selectQiZi.name) - 31.5f;
+							if (isSelect && clickedSide * selectedSide < 0) {
 								int mv = PointToMv (selectQiZiPosition, t.parent.position);
 								if (isLegalMove (mv, t.parent.position)) {
 									t.parent.position = new Vector3(0, 0, 10);
@@ -139,7 +139,7 @@ public class Game : MonoBehaviour {
 									selectQiZi = t.parent;
 									selectQiZiPosition = selectQiZi.position;
 									selectQiZi.eulerAngles = new Vector3 (20, 0, 0);
-								} else if (mode == 1 || (a < 0 && Position.sdPlayer == 0) || (a > 0 && Position.sdPlayer == 1)) {
+								} else if (mode == 1 || (clickedSide < 0 && Position.sdPlayer == 0) || (clickedSide > 0 && Position.sdPlayer == 1)) {
 									if (myColor == Position.sdPlayer || myColor == 2) {
 										selectQiZi = t.parent;
 										selectQiZiPosition = selectQiZi.position;
@@ -164,7 +164,7 @@ public class Game : MonoBehaviour {
 							if (mode == 1 && t.name == "PieceBox") {
 								int pieceType = int.Parse (selectQiZi.name);
 								// Piece numbers divisible by 16 cannot be returned to the box.
-								if (!(pieceType % 16 == 0)) {
+								if (pieceType % 16 != 0) {
 									selectQiZi.position = new Vector3 (0, 0, 10);
 									selectQiZi.eulerAngles = new Vector3 (0, 0, 0);
 									int piece = Position.ucsqPieces [pieceType];
@@ -266,12 +266,12 @@ public class Game : MonoBehaviour {
 	/// <summary>
 	/// A square packs the file in the low 4 bits and the rank in the upper bits.
 	/// </summary>
-	static int GetX(int mv) {
-		return (mv & 15);
+	static int GetX(int sq) {
+		return (sq & 15);
 	}
 	
-	static int GetY(int mv) {
-		return (mv >> 4);
+	static int GetY(int sq) {
+		return (sq >> 4);
 	}
 	
 	public static int xMirror(int x)
@@ -326,8 +326,7 @@ public class Game : MonoBehaviour {
 
 	bool PersonGo(int mv)
 	{
-		if (Position.MakeMove (mv)) {
-		}else
+		if (!Position.MakeMove (mv))
 		    return false;
 		if (Position.IsMate())
 		{
@@ -416,7 +415,7 @@ public class Game : MonoBehaviour {
 		int pieceType = Position.ucpcSquares[sqSrc];
 		if (pieceType != 0) {
 			int piece = Position.ucpcSquares[sqDst];
-			bool isEat = !(piece == 0);
+			bool isEat = piece != 0;
 			if(isEat)
 			{
 				eatQiZi = GameObject.Find(string.Empty+piece).transform;
