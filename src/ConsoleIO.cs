@@ -159,14 +159,14 @@ public class ConsoleIO : MonoBehaviour {
 		}
 		char[] move = bestmove.ToCharArray();
 		// The file letter is converted from 'a' (97) to 0, and the rank digit is flipped. For
-		// example, "h2e2" gives start 7 and up 2, so the source is COORD_XY(10, 10).
-		int start = move[0] - 97;
-		int up=int.Parse(string.Empty + move[1]);
-		int end = move[2] - 97;
-		int down = int.Parse(string.Empty + move[3]);
-		int start2 = Position.COORD_XY(start + 3, 12 - up);
-		int end2 = Position.COORD_XY(end + 3, 12 - down);
-		Game.instance.ComputerGo(start2, end2);
+		// example, "h2e2" gives srcFile 7 and srcRank 2, so the source is COORD_XY(10, 10).
+		int srcFile = move[0] - 97;
+		int srcRank=int.Parse(string.Empty + move[1]);
+		int dstFile = move[2] - 97;
+		int dstRank = int.Parse(string.Empty + move[3]);
+		int sqSrc = Position.COORD_XY(srcFile + 3, 12 - srcRank);
+		int sqDst = Position.COORD_XY(dstFile + 3, 12 - dstRank);
+		Game.instance.ComputerGo(sqSrc, sqDst);
 	}
 
 	void OnApplicationQuit()
