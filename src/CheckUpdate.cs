@@ -56,8 +56,8 @@ public class CheckUpdate : MonoBehaviour {
         Debug.Log(oldDate.ToString());
         Debug.Log(System.DateTime.Now.ToString());
 
-        int time = (System.DateTime.Now - oldDate).Days;
-        if (time>=3||time<0){
+        int days = (System.DateTime.Now - oldDate).Days;
+        if (days>=3||days<0){
             WWW www = new WWW("http://www.gamestudio.example/update/update.php?platform=1&appId=2");
             StartCoroutine(WaitForUpdate(www));
             Debug.Log("检测更新");

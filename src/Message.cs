@@ -14,12 +14,12 @@ public class Message : MonoBehaviour {
 	GameObject button;
 	Text buttonName;
 	Text text;
-	RectTransform r;
+	RectTransform rectTransform;
 
 	// Use this for initialization
 	void Start () {
 		text = gameObject.transform.FindChild("Text").GetComponent<Text> ();
-		r = gameObject.GetComponent<RectTransform>();
+		rectTransform = gameObject.GetComponent<RectTransform>();
 		var t = gameObject.transform.FindChild("ButtonList").FindChild("PositiveButton");
 		if (t != null)
 		{
@@ -31,14 +31,14 @@ public class Message : MonoBehaviour {
 	public void OnClick()
 	{
 		// Hides the message by moving it far off-screen rather than deactivating it.
-		r.anchoredPosition = new Vector2(-10000, -10000);
+		rectTransform.anchoredPosition = new Vector2(-10000, -10000);
 		if (onClickButton != null)
 			onClickButton();
 	}
 
 	public void OnNegativeClick()
 	{
-		r.anchoredPosition = new Vector2(-10000, -10000);
+		rectTransform.anchoredPosition = new Vector2(-10000, -10000);
 		if (onNegativeClickButton != null)
 			onNegativeClickButton();
 	}
@@ -50,7 +50,7 @@ public class Message : MonoBehaviour {
 
 	public RectTransform GetRectTransform()
 	{
-		return r;
+		return rectTransform;
 	}
 
 	public void ShowMessage (string message, string buttonName, Vector2 position, float time, int type = 0, OnClickButton onClickButton = null, OnClickButton onNegativeClickButton = null) {
@@ -69,23 +69,23 @@ public class Message : MonoBehaviour {
 		{
 			button.SetActive(false);
 		}
-		r.sizeDelta = new Vector2 (r.sizeDelta.x, height);
-		r.anchoredPosition = position;
+		rectTransform.sizeDelta = new Vector2 (rectTransform.sizeDelta.x, height);
+		rectTransform.anchoredPosition = position;
 		// Only button-less messages close themselves after the given time; ones with a button stay
 		// until clicked.
 		StopAllCoroutines();
 		if(buttonName == string.Empty)
 			StartCoroutine (Sleep(time));
-		Transform n = gameObject.transform.FindChild("ButtonList").FindChild("NegativeButton");
+		Transform negativeButton = gameObject.transform.FindChild("ButtonList").FindChild("NegativeButton");
 		// Only type 2 shows the negative button; every other type hides it.
 		if (type == 2)
 		{
-			if (n != null)
-				n.gameObject.SetActive(true);
+			if (negativeButton != null)
+				negativeButton.gameObject.SetActive(true);
 		}else
 		{
-			if(n != null)
-				n.gameObject.SetActive(false);
+			if(negativeButton != null)
+				negativeButton.gameObject.SetActive(false);
 		}
 		if (onClickButton != null)
 			this.onClickButton = onClickButton;
@@ -96,7 +96,7 @@ public class Message : MonoBehaviour {
 	IEnumerator Sleep(float time)
 	{
 		yield return new WaitForSeconds (time);
-		r.anchoredPosition = new Vector2(-10000, -10000);
+		rectTransform.anchoredPosition = new Vector2(-10000, -10000);
 	}
 	
 	/// <summary>

@@ -434,13 +434,13 @@ public class UI : MonoBehaviour
     {
         Vector3 pos = new Vector3(-5.3f, 4.5f, -1);
         GameObject.Find("PieceBox").transform.position = pos;
-        Vector3 ps = pos;
+        Vector3 boxPosition = pos;
         for (int i = 16; i < 48; i++)
         {
             Transform tran = GameObject.Find(string.Empty + i).transform;
             pos = tran.position;
             if (!(pos.z > 9) && !(tran.position.z < -0.5)) continue;
-            tran.position = ps + new Vector3(0.5f - (i - 16) / 16, Mathf.Min((((i - 16) % 16 - 1) / 2 - 2.5f), 2.5f), 0);
+            tran.position = boxPosition + new Vector3(0.5f - (i - 16) / 16, Mathf.Min((((i - 16) % 16 - 1) / 2 - 2.5f), 2.5f), 0);
         }
     }
     public void Init()
