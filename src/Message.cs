@@ -71,9 +71,9 @@ public class Message : MonoBehaviour {
 		}
 		rectTransform.sizeDelta = new Vector2 (rectTransform.sizeDelta.x, height);
 		rectTransform.anchoredPosition = position;
+		StopAllCoroutines();
 		// Only button-less messages close themselves after the given time; ones with a button stay
 		// until clicked.
-		StopAllCoroutines();
 		if(buttonName == string.Empty)
 			StartCoroutine (Sleep(time));
 		Transform negativeButton = gameObject.transform.FindChild("ButtonList").FindChild("NegativeButton");
